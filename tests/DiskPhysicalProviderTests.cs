@@ -124,6 +124,11 @@ namespace Tests
             {
                 File.WriteAllText(settings, original);
             }
+
+            Smart(new { Index = 0 }, new { Index = 1, InterfaceType = "NVMe", DriveType = "HDD" });
+            Collect(provider, Disk(0), Disk(1));
+            Smart(new { Index = 0 }, new { Index = 1 });
+            Assert.Empty(Collect(provider, Disk(0), Disk(1)));
         }
 
         [Fact]

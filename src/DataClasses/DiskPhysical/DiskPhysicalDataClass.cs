@@ -160,7 +160,7 @@ namespace IXVEVO.TouchpointAnalyticsClient.DataClasses.DiskPhysical
         {
             unchecked
             {
-                var hashCode = Detected.GetHashCode();
+                var hashCode = Detected != null ? Detected.GetHashCode() : 0;
                 hashCode = (hashCode * 397) ^ (Name != null ? Name.GetHashCode() : 0);
                 hashCode = (hashCode * 397) ^ (Manufacturer != null ? Manufacturer.GetHashCode() : 0);
                 hashCode = (hashCode * 397) ^ (Model != null ? Model.GetHashCode() : 0);

@@ -107,7 +107,6 @@ namespace IXVEVO.TouchpointAnalyticsClient.Providers.DiskPhysical
             // SMART results are keyed by the WMI Index, so a disk without a matching entry keeps
             // its WMI and NVMe values as they are.
             Dictionary<int, SmartDiskAttributes> diskAttributes = GetSmartAttributes();
-            DiskPhysicalDataClass previousDiskPhysicalDataClass = GetStateFileData(providerStateFile);
             foreach (DiskPhysicalDataClass physicalDataClass in currentDiskPhysicals)
             {
                 if (diskAttributes.ContainsKey(physicalDataClass.Index))
@@ -126,9 +125,10 @@ namespace IXVEVO.TouchpointAnalyticsClient.Providers.DiskPhysical
                         attributes.InterfaceType = null;
                         attributes.DriveType = null;
                     }
-                    // The fallback is the newest stored record as a whole, not the one with the
-                    // same Index. With no stored state the fallback is null. This also replaces
-                    // the "NVMe" Type set during the WMI pass.
+                    // The fallback is the newest stored record of the same disk (same ID). With no
+                    // such record the fallback is null. This also replaces the "NVMe" Type set
+                    // during the WMI pass.
+                    DiskPhysicalDataClass previousDiskPhysicalDataClass = GetStateFileData(providerStateFile, physicalDataClass.ID);
                     physicalDataClass.InterfaceType = !string.IsNullOrEmpty(attributes.InterfaceType) ? attributes.InterfaceType :
                                                      (previousDiskPhysicalDataClass ?? new DiskPhysicalDataClass()).InterfaceType;
                     physicalDataClass.Type = !string.IsNullOrEmpty(attributes.DriveType) ? attributes.DriveType : 
@@ -141,16 +141,16 @@ namespace IXVEVO.TouchpointAnalyticsClient.Providers.DiskPhysical
         /// <summary>
         /// Get data from state file
         /// </summary>
-        private DiskPhysicalDataClass GetStateFileData(ProviderStateFile providerStateFile)
+        private DiskPhysicalDataClass GetStateFileData(ProviderStateFile providerStateFile, string id)
         {
-            // Returns null when the state file is empty, holds an empty list, or cannot be read or
-            // parsed.
+            // Returns null when the state file is empty, holds no record with this ID, or cannot be
+            // read or parsed.
             DiskPhysicalDataClass diskPhysicalDataClass = null;
             try
             {   
                 var previousResult = JsonConvert.DeserializeObject<List<DiskPhysicalDataClass>>(providerStateFile.ReadFile());
                 if (previousResult != null && previousResult.Count > 0)
-                    diskPhysicalDataClass = previousResult.OrderBy(item => item.DateTime).LastOrDefault();
+                    diskPhysicalDataClass = previousResult.Where(item => item.ID == id).OrderBy(item => item.DateTime).LastOrDefault();
             }
             catch (Exception e)
             {
