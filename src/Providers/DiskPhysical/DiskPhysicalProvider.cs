@@ -120,7 +120,7 @@ namespace IXVEVO.TouchpointAnalyticsClient.Providers.DiskPhysical
 
                     // With this setting on, the interface and drive type below come from the
                     // stored record instead of SMART.
-                    if (Convert.ToBoolean(TaConfigurationFile.Instance.ReadBool("diskPhysicalFakeData")))
+                    if (TaConfigurationFile.Instance.ReadBool("diskPhysicalFakeData"))
                     {
                         attributes.InterfaceType = null;
                         attributes.DriveType = null;

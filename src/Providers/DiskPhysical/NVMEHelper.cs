@@ -259,7 +259,7 @@ namespace IXVEVO.TouchpointAnalyticsClient.Providers.DiskPhysical
                     LOG.Debug($"Dll loaded successfully at path {nvmeHealthInfoDllPath} ");
                     IntPtr ptr = GetProcAddress(dllHandle, "GetNvmeInfo");
                     GetNvmeInfo getNvmeInfo =
-                        Marshal.GetDelegateForFunctionPointer(ptr, typeof(GetNvmeInfo)) as GetNvmeInfo;
+                        Marshal.GetDelegateForFunctionPointer<GetNvmeInfo>(ptr);
 
                     // The returned string is discarded. Only the out error and the filled
                     // structure are used.
