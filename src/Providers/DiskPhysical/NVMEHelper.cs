@@ -153,7 +153,7 @@ namespace IXVEVO.TouchpointAnalyticsClient.Providers.DiskPhysical
 
         private string ProviderDataSourceFolder { get {
                 // For example, <base>\Provider Data Sources\NVME.
-                return $@"{BaseProviderDataSourcePath}\Provider Data Sources\{"NVME"}";
+                return $@"{BaseProviderDataSourcePath}\Provider Data Sources\NVME";
             }
         }
 
@@ -235,8 +235,7 @@ namespace IXVEVO.TouchpointAnalyticsClient.Providers.DiskPhysical
             }
             catch (Exception e)
             {
-                var errorDllParentfolder = "Error while fetching " + dllParentFolder + dllName + " Path : " + e.Message;
-                LOG.Error(errorDllParentfolder, e);
+                LOG.Error("Error while fetching " + dllParentFolder + dllName + " Path : " + e.Message, e);
             }
             // Empty when the folder or file is missing or the lookup throws. The caller then skips
             // the native call.
@@ -306,8 +305,7 @@ namespace IXVEVO.TouchpointAnalyticsClient.Providers.DiskPhysical
 
                 // Now dll is on right place with right sigantures execute the health data
 
-                string error = string.Empty;
-                nvmeHealth = GetNVMEDriverData(driveRelativePath, out error, dllPath);
+                nvmeHealth = GetNVMEDriverData(driveRelativePath, out string error, dllPath);
                 if (!string.IsNullOrWhiteSpace(error))
                 {
                     LOG.Warn(error);
@@ -318,12 +316,11 @@ namespace IXVEVO.TouchpointAnalyticsClient.Providers.DiskPhysical
                     return nvmeHealth;
                 }
 
-                var nonvmedatamessage = "No NVME Data found.";
-                LOG.Info(nonvmedatamessage);
+                LOG.Info("No NVME Data found.");
             }
             else
             {
-                LOG.Debug($"Device has lower version than Windows 10");
+                LOG.Debug("Device has lower version than Windows 10");
             }
             return nvmeHealth;
         }
